@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace AdvancedGenerator
+{
+    public partial class App : Application
+    {
+    }
+}
