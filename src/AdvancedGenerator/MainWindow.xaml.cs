@@ -26,7 +26,7 @@ namespace AdvancedGenerator
             FileName_Box.IsEnabled = false;
             Definition_Check.IsEnabled = false;
             warn.Visibility = Visibility.Visible;
-            lenght_Lab.Content = "6/258";
+            lenght_Lab.Content = "0/258";
         }
 
         public string location;
@@ -42,10 +42,10 @@ namespace AdvancedGenerator
                         "Erreur : Caractères illégaux", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                     {
                         // Cleaning happens before the duplicate and existence checks, so those
-                        // checks see the final name. If the user answers No, the name keeps its
-                        // original characters and can still be added.
+                        // checks see the final name. If the user answers No, the name is not added.
                         FileName_Box.Text = RemoveSpecialCharacters(FileName_Box.Text);
                     }
+                    else ok = false;
                 }
                
                 bool alreadyExist = false;
