@@ -278,6 +278,10 @@ namespace AdvancedGenerator
                 {
                     MessageBox.Show("Vous n'avez pas les droits pour écrire dans ce dossier.\nCréation des fichiers impossible", "Erreur : Droits d'accès insufisants");
                 }
+                catch (IOException)
+                {
+                    MessageBox.Show("Un fichier n'a pas pu être écrit (chemin trop long ou fichier utilisé par un autre programme).\nCréation des fichiers interrompue", "Erreur : Écriture impossible");
+                }
 
             }
             else
