@@ -52,9 +52,9 @@ namespace AdvancedGenerator
                 foreach (var item in Files_List.Items)
                 {
 
-                    // The comparison is exact and case-sensitive, so "Foo" and "foo" can both be
-                    // listed.
-                    if (item.ToString() == FileName_Box.Text)
+                    // The comparison ignores case, because "Foo" and "foo" name the same files on
+                    // Windows.
+                    if (string.Equals(item.ToString(), FileName_Box.Text, StringComparison.OrdinalIgnoreCase))
                     {
                         alreadyExist = true;
                         break;
