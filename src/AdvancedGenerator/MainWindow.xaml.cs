@@ -26,7 +26,7 @@ namespace AdvancedGenerator
             FileName_Box.IsEnabled = false;
             Definition_Check.IsEnabled = false;
             warn.Visibility = Visibility.Visible;
-            lenght_Lab.Content = "0/258";
+            lenght_Lab.Content = "0/256";
         }
 
         public string location;
@@ -178,11 +178,12 @@ namespace AdvancedGenerator
                     FileName_Box.IsEnabled = true;
                     Definition_Check.IsEnabled = true;
                     warn.Visibility = Visibility.Hidden;
-                    lenght_Lab.Content = FileName_Box.Text.Length.ToString() + "/" + (260 - location.Length - 2).ToString();
-                    // The limit is 260 minus the folder length minus 2. For example, a folder
-                    // "C:\src" (6 characters) leaves 252 characters for the name. The counter
-                    // label and MaxLength use the same formula so they agree.
-                    FileName_Box.MaxLength = 260 - location.Length - 2;
+                    lenght_Lab.Content = FileName_Box.Text.Length.ToString() + "/" + (260 - location.Length - 4).ToString();
+                    // The limit is 260 minus the folder length minus 4 (separator, ".c" and the
+                    // final null). For example, a folder "C:\src" (6 characters) leaves 250
+                    // characters for the name. The counter label and MaxLength use the same formula
+                    // so they agree.
+                    FileName_Box.MaxLength = 260 - location.Length - 4;
                     // Setting MaxLength does not shorten text that is already longer, so a name
                     // typed for an earlier, shorter folder is cut to the new limit here.
                     if(FileName_Box.Text.Length > FileName_Box.MaxLength)
@@ -297,7 +298,7 @@ namespace AdvancedGenerator
             {
                 // TextChanged can fire while InitializeComponent is still building the window,
                 // before lenght_Lab exists, so the label is only updated once it is there.
-                lenght_Lab.Content = FileName_Box.Text.Length.ToString() + "/" + (260 - location.Length - 2).ToString();
+                lenght_Lab.Content = FileName_Box.Text.Length.ToString() + "/" + (260 - location.Length - 4).ToString();
             }
             
         }
