@@ -58,7 +58,7 @@ namespace AdvancedGenerator
                     {
                         alreadyExist = true;
                         break;
-                    };
+                    }
                 }
                 if (alreadyExist)
                 {
